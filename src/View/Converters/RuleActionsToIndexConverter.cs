@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Data;
+using EasyFirewall.ViewModel.ViewModels;
+using WindowsFirewallHelper;
+using IFirewallRuleEx = WindowsFirewallHelper.IFirewallRule;
+
+namespace EasyFirewall.View.Converters
+{
+    [ValueConversion(typeof(IList<object>), typeof(int))]
+    [ValueConversion(typeof(object[]), typeof(int))]
+    public class RuleActionsToIndexConverter : IValueConverter, IMultiValueConverter
+    {
+        #region Message handlers ...................................................................
+
+        /// <summary>
+        /// Returns 0 when every rule is Allow, 2 when only some are, and 1 when none are or the
+        /// value is not a list. An empty list gives 1.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            var values = value as IList<object>;
+            if (values != null)
+            {
+                // Items are either rules or AnalysisResultEntryViewModel. If no item is a rule,
+                // every item must be a view model or Cast throws.
+                IEnumerable<IFirewallRuleEx> rules = values.OfType<IFirewallRuleEx>();
+                if (!rules.Any())
+                {
+                    rules = values.Cast<AnalysisResultEntryViewModel>().Select(e => e.Rule);
+                }
+
+                int allowRulesCount = rules.Count(r => r.Action == FirewallAction.Allow);
+                if (allowRulesCount > 0)
+                {
+                    // The count is compared against all items. For example, 3 selected with 2
+                    // Allow gives 2.
+                    if (allowRulesCount == values.Count)
+                    {
+                        return 0;
+                    }
+                    return 2;
+                }
+
+            }
+            return 1;
+        }
+
+        public object Convert(object[] values,
+            Type targetType, object parameter,
+            System.Globalization.CultureInfo culture)
+        {
+            // Only the first multi-binding value is used.
+            return Convert(values[0], targetType, parameter, culture);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}
