@@ -92,6 +92,7 @@ namespace EasyFirewall.Model
         /// Has only a setter: a non-null "IsNew" value overrides IsRecent, and null leaves it as it
         /// is.
         /// </summary>
+        [JsonInclude]
         [JsonPropertyName("IsNew")]
         private bool? IsNew
         {

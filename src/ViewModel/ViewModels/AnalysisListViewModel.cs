@@ -1,9 +1,7 @@
 using AbCommons.Commands;
-using AbCommons.Helper;
 using AbLanguage.Interface;
 using AbLanguage.Model;
 using AbLog.Commons.Interfaces;
-using AbNotification.Commons;
 using Easy.MessageHub;
 using EasyFirewall.Helpers;
 using EasyFirewall.Interfaces;
@@ -212,7 +210,7 @@ namespace EasyFirewall.ViewModel.ViewModels
             AnalysisResults.GroupDescriptions.Add(new PropertyGroupDescription(null, 
                 new RelayConverter<AnalysisResultEntryViewModel, object, int>((entry, _, __, ___) =>
             {
-                string resultNameSuffix = entry.Analyzer.ProblemType.GetEnumTranslation(_language, postfix: ", ");
+                string resultNameSuffix = _language.GetEnumTranslation(entry.Analyzer.ProblemType, separator: ", ");
                 return new
                 {
                     GroupByValue = entry.Analyzer.GetResultGroupCriterion(entry.Rule),
@@ -292,7 +290,7 @@ namespace EasyFirewall.ViewModel.ViewModels
                 }
                 
                 TelemetryHelper.RecordEvent("analysis", $"correctRules.{analyzer.ProblemType.ToString()}",
-                    countObj: rules.Count(), log: _log);
+                    value: rules.Count(), log: _log);
             }
 
             RefreshEntries(AnalysisStartOptions.ForceRefetchRules);
@@ -351,7 +349,7 @@ namespace EasyFirewall.ViewModel.ViewModels
 
                 _messageHub.Publish(new ShowRuleDeleteDialog());
 
-                TelemetryHelper.RecordEvent("analysis", "deleteRules", countObj: selectedEntries.Count, log: _log);
+                TelemetryHelper.RecordEvent("analysis", "deleteRules", value: selectedEntries.Count, log: _log);
             }
         }
         #endregion

@@ -183,13 +183,13 @@ public class DashboardViewModel : BaseViewModel
                 {
                     // Notification about a modified rule (block -> allow)
                     notificationMessage = new ShowNotificationMessage("EasyFirewall.Notification.RuleActionModified", ruleGroup, displayTimeout: 20000,
-                        messageArgs:ruleGroup.ApplicationName);
+                        formatArgs: ruleGroup.ApplicationName);
                 }
                 else
                 {
                     // Notification about a new firewall rule
                     notificationMessage = new ShowNotificationMessage("EasyFirewall.Notification.NewRuleCreated", ruleGroup, displayTimeout: 20000,
-                        messageArgs: ruleGroup.ApplicationName);
+                        formatArgs: ruleGroup.ApplicationName);
                 }
 
                 _messageHub.Publish(notificationMessage);
@@ -337,7 +337,7 @@ public class DashboardViewModel : BaseViewModel
         }
 
         CurrentSilentModeView = SilentModeView.DurationSelector;
-        TelemetryHelper.RecordEvent("dashboard", "silentMode.deactivated", isAutomatic: !interactive,
+        TelemetryHelper.RecordEvent("dashboard", "silentMode.deactivated", nonInteractive: !interactive,
             log: _log);
     }
 

@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using LordaNia.Interface;
+using AbLanguage.Interface;
 
 namespace EasyFirewall.ViewModel.ViewModels
 {

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Diagnostics;
 using System.IO;
-using AlbeLix.ViewModels;
+using AbCommons.ViewModels;
 using EasyFirewall.Helpers;
 using EasyFirewall.Interfaces;
 using EasyFirewall.Model.Enums;
-using CytaLin.Commons.Interfaces;
+using AbLog.Commons.Interfaces;
 using WindowsFirewallHelper;
 using WindowsFirewallHelper.InternalHelpers;
 
@@ -24,7 +24,7 @@ namespace EasyFirewall.ViewModel.ViewModels
                                                 ICloneable,
                                                 IObjectIdentity<FirewallRuleProperty>
     {
-        private readonly ICytaLin                   _log;
+        private readonly IAbLog                   _log;
         private readonly IFirewallRule            _firewallRuleHelperRule;
               private          DateTime                  _dateCaptured      = DateTime.Now;
               private          bool                      _isDefaultRule;
@@ -356,7 +356,7 @@ namespace EasyFirewall.ViewModel.ViewModels
         /// Creates a new instance.
         /// </summary>
         /// <param name="log">The logging instance to use.</param>
-        public FirewallRuleViewModel( ICytaLin log )
+        public FirewallRuleViewModel( IAbLog log )
         {
             // A rule built without any source is always editable.
             _isEditable = new Lazy<bool>( () => true );
@@ -373,7 +373,7 @@ namespace EasyFirewall.ViewModel.ViewModels
         public FirewallRuleViewModel( string           friendlyName,
                                       FirewallProfiles profiles,
                                       string           uniqueId,
-                                      ICytaLin           log )
+                                      IAbLog           log )
         {
             UniqueId       = uniqueId;
             _friendlyName  = friendlyName;
@@ -390,7 +390,7 @@ namespace EasyFirewall.ViewModel.ViewModels
         /// </summary>
         /// <param name="rule">The firewall rule to apply this view model to.</param>
         /// <param name="log">The logging instance to use.</param>
-        public FirewallRuleViewModel( IFirewallRule rule, ICytaLin log )
+        public FirewallRuleViewModel( IFirewallRule rule, IAbLog log )
         {
             // The helper rule is kept so changes can later be written back to the rule on the OS.
             _firewallRuleHelperRule = rule;

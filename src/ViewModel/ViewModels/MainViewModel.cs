@@ -1,6 +1,5 @@
 using EasyFirewall.ViewModel.ViewModels.Base;
 using AbCommons.Commands;
-using AbCommons.Helper;
 using EasyFirewall.Helpers;
 using EasyFirewall.Interfaces;
 using EasyFirewall.Messages;
@@ -256,12 +255,12 @@ namespace EasyFirewall.ViewModel.ViewModels
                 Application.Current.MainWindow.ShowInTaskbar = false;
                 if (_settingsViewModel.NotifyOnCloseToTray)
                 {
-                    ShowNotificationMessage msg = new ShowNotificationMessage("EasyFirewall.Notification.RunsInBackground", callback: value =>
+                    ShowNotificationMessage msg = new ShowNotificationMessage("EasyFirewall.Notification.RunsInBackground", doNotShowAgainSetter: value =>
                     {
                         // If the notification reports true, later close-to-tray notifications are
                         // turned off.
                         _settingsViewModel.NotifyOnCloseToTray = !value;
-                    }, timeoutMillis: 15000);
+                    }, displayTimeout: 15000);
                     _messageHub.Publish(msg);
                 }
             }

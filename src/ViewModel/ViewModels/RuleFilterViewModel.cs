@@ -1,4 +1,3 @@
-using EasyFirewall.Model.Attributes;
 using EasyFirewall.Model.Enums;
 using AbLanguage.Interface;
 using System;

@@ -1,7 +1,4 @@
 using AbLanguage.Interface;
-using EasyFirewall.ViewModel.Enums;
-using EasyFirewall.ViewModel.ListRenderer;
-using EasyFirewall.ViewModel.Properties;
 using System;
 using System.ComponentModel;
 using System.Windows.Data;
