@@ -78,6 +78,42 @@ namespace EasyFirewall.Helpers
         }
 
         /// <summary>
+        /// All objects of a root\StandardCimv2 class, queried afresh on every call; a failed query gives
+        /// an empty list.
+        /// </summary>
+        public static List<ManagementObject> QueryClassObjects(string className, IAbLog log = null)
+        {
+            try
+            {
+                using var searcher = new ManagementObjectSearcher(FirewallScope, $"SELECT * FROM {className}");
+                return searcher.Get().OfType<ManagementObject>().ToList();
+            }
+            catch (Exception e)
+            {
+                log?.Error($"Could not read {className} objects from WMI.", e);
+                return new List<ManagementObject>();
+            }
+        }
+
+        /// <summary>
+        /// Sets the named property and writes the object back to WMI; false when the write fails.
+        /// </summary>
+        public static bool PutNamedItem(ManagementObject obj, string name, object value, IAbLog log)
+        {
+            try
+            {
+                obj[name] = value;
+                obj.Put();
+                return true;
+            }
+            catch (Exception e)
+            {
+                log?.Error($"Could not write WMI property '{name}'.", e);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Empties the class cache, so the next cached read queries WMI again.
         /// </summary>
         public static void ClearClassCache()

@@ -48,6 +48,8 @@ namespace WindowsFirewallHelper
     /// <summary>The kind of local ports of a rule.</summary>
     public enum FirewallPortType
     {
+        /// <summary>All ports; the default, which AddAsNew leaves to follow from the ports.</summary>
+        All,
         /// <summary>Not known.</summary>
         Undefined,
         /// <summary>Port numbers read from the rule.</summary>
@@ -63,9 +65,7 @@ namespace WindowsFirewallHelper
         /// <summary>Edge traversal.</summary>
         Ply2Disc,
         /// <summary>The listed port numbers.</summary>
-        Specific,
-        /// <summary>All ports.</summary>
-        All
+        Specific
     }
 
     /// <summary>Kinds of network interfaces.</summary>
