@@ -37,9 +37,7 @@ namespace EasyFirewall.Helpers
             {
                 // WQL string literals escape backslashes and quotes with a backslash.
                 var escapedId = instanceId.Replace(@"\", @"\\").Replace("'", @"\'");
-                using var searcher = new ManagementObjectSearcher(FirewallScope,
-                    $"SELECT * FROM {className} WHERE InstanceID = '{escapedId}'");
-                obj = searcher.Get().OfType<ManagementObject>().FirstOrDefault();
+                obj = Query(FirewallScope, $"SELECT * FROM {className} WHERE InstanceID = '{escapedId}'").FirstOrDefault();
             }
             catch (Exception e)
             {
@@ -62,8 +60,7 @@ namespace EasyFirewall.Helpers
                 var objects = new Dictionary<string, ManagementObject>();
                 try
                 {
-                    using var searcher = new ManagementObjectSearcher(FirewallScope, $"SELECT * FROM {className}");
-                    foreach (var obj in searcher.Get().OfType<ManagementObject>())
+                    foreach (var obj in Query(FirewallScope, $"SELECT * FROM {className}"))
                         objects[(string)obj["InstanceID"]] = obj;
                 }
                 catch (Exception e)
@@ -85,8 +82,7 @@ namespace EasyFirewall.Helpers
         {
             try
             {
-                using var searcher = new ManagementObjectSearcher(FirewallScope, $"SELECT * FROM {className}");
-                return searcher.Get().OfType<ManagementObject>().ToList();
+                return Query(FirewallScope, $"SELECT * FROM {className}");
             }
             catch (Exception e)
             {
@@ -114,6 +110,15 @@ namespace EasyFirewall.Helpers
         }
 
         /// <summary>
+        /// Runs a WQL query in the given namespace; failures are left to the caller.
+        /// </summary>
+        private static List<ManagementObject> Query(string scope, string wql)
+        {
+            using var searcher = new ManagementObjectSearcher(scope, wql);
+            return searcher.Get().OfType<ManagementObject>().ToList();
+        }
+
+        /// <summary>
         /// Empties the class cache, so the next cached read queries WMI again.
         /// </summary>
         public static void ClearClassCache()
@@ -131,8 +136,7 @@ namespace EasyFirewall.Helpers
             name = null;
             try
             {
-                using var searcher = new ManagementObjectSearcher(SecurityCenterScope, "SELECT displayName, productState FROM FirewallProduct");
-                foreach (var product in searcher.Get().OfType<ManagementObject>())
+                foreach (var product in Query(SecurityCenterScope, "SELECT displayName, productState FROM FirewallProduct"))
                 {
                     if (((Convert.ToUInt32(product["productState"]) >> 12) & 0xF) == 1)
                     {
