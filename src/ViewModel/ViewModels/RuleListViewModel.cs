@@ -24,17 +24,14 @@ using WindowsFirewallHelper;
 namespace EasyFirewall.ViewModel.ViewModels
 {
     /// <summary>
-    /// The list of firewall rules: filtering, grouping, searching, and changing, deleting,
-    /// editing and creating rules.
+    /// The list of firewall rules: filtering, grouping, searching, and changing, editing and
+    /// creating rules.
     /// </summary>
     public class RuleListViewModel : BaseViewModel
     {
         private readonly List<FirewallRuleViewModel> _rules = new List<FirewallRuleViewModel>();
-        private readonly IFirewallRuleProvider _ruleProvider;
         private readonly IFirewallRuleHelper _ruleHelper;
-        private readonly IUserPromptService _userPromptService;
         private readonly ILanguage _language;
-        private readonly Func<RuleCreationWizardViewModel> _createWizard;
         private readonly Dispatcher _dispatcher;
         private readonly Dictionary<RuleFilter, RuleFilterViewModel> _availableFilters = new Dictionary<RuleFilter, RuleFilterViewModel>();
         private readonly Dictionary<RuleGrouping, RuleGroupViewModel> _availableGroupings = new Dictionary<RuleGrouping, RuleGroupViewModel>();
@@ -108,11 +105,6 @@ namespace EasyFirewall.ViewModel.ViewModels
         public ICommand SetActionCommand { get; }
 
         /// <summary>
-        /// Deletes the selected rules after asking.
-        /// </summary>
-        public ICommand DeleteRulesCommand { get; }
-
-        /// <summary>
         /// Edits the one selected rule in the wizard.
         /// </summary>
         public ICommand EditRuleCommand { get; }
@@ -125,28 +117,20 @@ namespace EasyFirewall.ViewModel.ViewModels
         /// <summary>
         /// Creates the view model and starts reading the rules.
         /// </summary>
-        public RuleListViewModel(IFirewallRuleProvider ruleProvider,
-                                 IFirewallRuleHelper ruleHelper,
-                                 IUserPromptService userPromptService,
+        public RuleListViewModel(IFirewallRuleHelper ruleHelper,
                                  ILanguage language,
-                                 Func<RuleCreationWizardViewModel> createWizard,
                                  IMessageHub messageHub,
                                  IAbLog logger, Dispatcher dispatcher) : base(logger, messageHub)
         {
             #region Fields
-            _ruleProvider = ruleProvider;
             _ruleHelper = ruleHelper;
-            _userPromptService = userPromptService;
             _language = language;
-            _createWizard = createWizard;
             _dispatcher = dispatcher;
             #endregion
             #region Commands
             SetRuleIsSelectedCommand = new RelayCommand(SetRuleIsSelected);
             SetActionCommand = new RelayCommand(async index => await SetActionOfSelectedRules((int)index == 0),
                 index => index is 0 or 1);
-            DeleteRulesCommand = new RelayCommand(async _ => await DeleteSelectedRules(),
-                _ => _rules.Exists(r => r.IsSelected));
             EditRuleCommand = new RelayCommand(async _ => await ShowRuleWizard(_rules.Single(r => r.IsSelected)),
                 _ => _rules.Count(r => r.IsSelected) == 1 && _rules.Find(r => r.IsSelected).IsEditable);
             CreateRuleCommand = new RelayCommand(async _ => await ShowRuleWizard(null));
@@ -170,18 +154,19 @@ namespace EasyFirewall.ViewModel.ViewModels
 
         #region Fetch rules
         /// <summary>
-        /// Reads the rules again off the UI thread, then shows them on it.
+        /// Reads the rules again off the UI thread, then shows them on it. The list reads its own
+        /// rules, so the rule provider's list, which the analyzers read meanwhile, stays untouched.
         /// </summary>
         private async Task RefreshRules()
         {
             try
             {
-                await Task.Run(() => _ruleProvider.RefreshRules());
+                var rules = await Task.Run(() => _ruleHelper.GetFirewallRules(true).Cast<FirewallRuleViewModel>().ToList());
 
                 _dispatcher.Invoke(() =>
                 {
                     _rules.Clear();
-                    _rules.AddRange(_ruleProvider.FirewallRules);
+                    _rules.AddRange(rules);
                     _log?.Info($"Refreshed rule list with {_rules.Count} rules.");
                     Rules.Refresh();
                     InvokePropertyChanged(nameof(SelectedRules));
@@ -268,54 +253,19 @@ namespace EasyFirewall.ViewModel.ViewModels
             InvokePropertyChanged(nameof(SelectedRules));
         }
 
-        private async Task DeleteSelectedRules()
-        {
-            var selectedRules = _rules.Where(r => r.IsSelected).ToList();
-
-            // The stronger warning is shown when every rule of some application would be deleted.
-            bool deletesAllOfAnApplication = _rules.GroupBy(r => r.ApplicationName)
-                .Any(g => g.Any(r => r.IsSelected) && g.All(r => r.IsSelected));
-            bool? userHasConfirmed = deletesAllOfAnApplication
-                ? await _userPromptService.AskUserToConfirmFromResource(".DeleteAllRules", true, UserPromptType.Warning)
-                : await _userPromptService.AskUserToConfirmFromResource(".DeleteRule", true, UserPromptType.Confirmation);
-
-            if (userHasConfirmed == true)
-            {
-                _log?.Info($"[CMD] Deleting {selectedRules.Count} rule(s)...");
-
-                await Task.Run(() =>
-                {
-                    foreach (var rule in selectedRules)
-                    {
-                        try
-                        {
-                            _ruleHelper.DeleteRule(rule);
-                        }
-                        catch (Exception e)
-                        {
-                            // The remaining rules are still deleted.
-                            _log?.Error(e.Message, e.InnerException);
-                        }
-                    }
-                });
-
-                await RefreshRules();
-            }
-        }
-
         /// <summary>
         /// Shows the wizard, editing <paramref name="ruleToEdit"/> or creating a rule when it is
         /// null, and reads the rules again when it closes with OK.
         /// </summary>
         private async Task ShowRuleWizard(FirewallRuleViewModel ruleToEdit)
         {
-            var wizard = _createWizard();
+            var wizardView = new RuleCreationWizardView();
             if (ruleToEdit != null)
             {
-                wizard.NewRule = ruleToEdit;
+                ((RuleCreationWizardViewModel)wizardView.DataContext).NewRule = ruleToEdit;
             }
 
-            var result = await AbMessageBox.ShowInternalAsync(new RuleCreationWizardView { DataContext = wizard });
+            var result = await AbMessageBox.ShowInternalAsync(wizardView);
             if (result == MessageBoxResult.OK)
             {
                 await RefreshRules();
