@@ -45,8 +45,10 @@ namespace EasyFirewall.Helpers
         {
             // Order-sensitive: [1,2] gives (487*31+1)*31+2 and [2,1] gives a different result. An
             // empty sequence gives 487. Overflow wraps without throwing unless checked arithmetic
-            // is on, and a null element throws.
-            return sequence.Aggregate(487, (current, next) => current * 31 + next.GetHashCode());
+            // is on, and a null element throws. Strings are hashed with XXH64, so a stored hash of
+            // strings is the same in every run.
+            return sequence.Aggregate(487, (current, next) =>
+                current * 31 + (next is string text ? GetXXHash(text).GetHashCode() : next.GetHashCode()));
         }
 
         private static char GetHexValue(int i)

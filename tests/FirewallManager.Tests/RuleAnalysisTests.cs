@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using AbLog;
 using Easy.MessageHub;
+using EasyFirewall.Helpers;
 using EasyFirewall.Interfaces;
 using EasyFirewall.Messages;
 using EasyFirewall.Model.Enums;
@@ -135,6 +136,16 @@ namespace FirewallManager.Tests
             await _analysis.StartAnalysis(CancellationToken.None, notify);
 
             Assert.Equal(2, Assert.Single(published).CurrentResults.Count(e => e.Rule.Name.StartsWith("RA ")));
+        }
+
+        /// <summary>
+        /// An acknowledged summary is stored by the hash of its rules' IDs, which must be the same
+        /// in every run, so a string hash that changes per process fails here.
+        /// </summary>
+        [Fact]
+        public void HashOfTheSameRuleIds_IsTheSameInEveryRun()
+        {
+            Assert.Equal(902633586, new[] { "{rule-1}", "{rule-2}" }.GetSequenceHashCode());
         }
     }
 }
