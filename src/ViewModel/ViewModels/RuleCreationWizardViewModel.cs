@@ -131,6 +131,7 @@ namespace EasyFirewall.ViewModel.ViewModels
                 InvokePropertyChanged(nameof(WelcomeText));
                 InvokePropertyChanged(nameof(DirectionExplanation));
                 InvokePropertyChanged(nameof(ProtocolAndPortsExplanation));
+                InvokePropertyChanged(nameof(ProfilesExplanation));
             }
         }
 
@@ -251,6 +252,7 @@ namespace EasyFirewall.ViewModel.ViewModels
                 UpdateRuleNameSuggestion(oldAppFriendlyName, NewRule.ApplicationFriendlyName);
                 InvokePropertyChanged(nameof(DirectionExplanation));
                 InvokePropertyChanged(nameof(ProtocolAndPortsExplanation));
+                InvokePropertyChanged(nameof(ProfilesExplanation));
                 InvokePropertyChanged(nameof(ApplicationPath));
             }
         }
@@ -469,7 +471,7 @@ namespace EasyFirewall.ViewModel.ViewModels
         {
             // Update rule name suggestion, if it was not explicitly specified by user:
             if (string.IsNullOrWhiteSpace(NewRule.Name) ||
-                oldAppName.Equals(NewRule.Name))
+                string.Equals(oldAppName, NewRule.Name))
             {
                 string newRuleName = newAppName;
                 NewRule.Name = newRuleName;
