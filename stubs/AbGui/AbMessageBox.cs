@@ -16,8 +16,8 @@ namespace AbGui.Controls.Dialogs.AbMessageBox
     {
         /// <summary>
         /// Shows <paramref name="content"/> in the AbMessageBoxPanel of <paramref name="owner"/> (default: the active
-        /// window, else the main window) until its DataContext, an <see cref="IAbMessageBoxResultCommand"/>, raises
-        /// ButtonClicked, and returns that result. The content supplies its own buttons, so
+        /// window, else the main window; the main window's panel when that window has none) until its DataContext, an
+        /// <see cref="IAbMessageBoxResultCommand"/>, raises ButtonClicked, and returns that result. The content supplies its own buttons, so
         /// <paramref name="button"/> does not change what is shown.
         /// </summary>
         public static Task<MessageBoxResult> ShowInternalAsync(FrameworkElement content, Window owner = null, MessageBoxButton button = MessageBoxButton.OK)
@@ -49,7 +49,8 @@ namespace AbGui.Controls.Dialogs.AbMessageBox
             var window = owner
                 ?? Application.Current.Windows.OfType<Window>().FirstOrDefault(w => w.IsActive)
                 ?? Application.Current.MainWindow;
-            var panel = AbMessageBoxPanel.LoadedPanels.First(p => Window.GetWindow(p) == window).MainPanel;
+            var panel = (AbMessageBoxPanel.LoadedPanels.FirstOrDefault(p => Window.GetWindow(p) == window)
+                ?? AbMessageBoxPanel.LoadedPanels.First(p => Window.GetWindow(p) == Application.Current.MainWindow)).MainPanel;
 
             content.HorizontalAlignment = HorizontalAlignment.Center;
             content.VerticalAlignment = VerticalAlignment.Center;
