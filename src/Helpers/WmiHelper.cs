@@ -13,8 +13,8 @@ namespace EasyFirewall.Helpers
     /// </summary>
     public static class WmiHelper
     {
-        private const string FirewallScope = @"root\StandardCimv2";
-        private const string SecurityCenterScope = @"root\SecurityCenter2";
+        private const string _firewallScope = @"root\StandardCimv2";
+        private const string _securityCenterScope = @"root\SecurityCenter2";
 
         /// <summary>
         /// Objects of each firewall class by InstanceID, filled on the first cached read of the class
@@ -37,7 +37,7 @@ namespace EasyFirewall.Helpers
             {
                 // WQL string literals escape backslashes and quotes with a backslash.
                 var escapedId = instanceId.Replace(@"\", @"\\").Replace("'", @"\'");
-                obj = Query(FirewallScope, $"SELECT * FROM {className} WHERE InstanceID = '{escapedId}'").FirstOrDefault();
+                obj = Query(_firewallScope, $"SELECT * FROM {className} WHERE InstanceID = '{escapedId}'").FirstOrDefault();
             }
             catch (Exception e)
             {
@@ -60,7 +60,7 @@ namespace EasyFirewall.Helpers
                 var objects = new Dictionary<string, ManagementObject>();
                 try
                 {
-                    foreach (var obj in Query(FirewallScope, $"SELECT * FROM {className}"))
+                    foreach (var obj in Query(_firewallScope, $"SELECT * FROM {className}"))
                         objects[(string)obj["InstanceID"]] = obj;
                 }
                 catch (Exception e)
@@ -82,7 +82,7 @@ namespace EasyFirewall.Helpers
         {
             try
             {
-                return Query(FirewallScope, $"SELECT * FROM {className}");
+                return Query(_firewallScope, $"SELECT * FROM {className}");
             }
             catch (Exception e)
             {
@@ -136,7 +136,7 @@ namespace EasyFirewall.Helpers
             name = null;
             try
             {
-                foreach (var product in Query(SecurityCenterScope, "SELECT displayName, productState FROM FirewallProduct"))
+                foreach (var product in Query(_securityCenterScope, "SELECT displayName, productState FROM FirewallProduct"))
                 {
                     if (((Convert.ToUInt32(product["productState"]) >> 12) & 0xF) == 1)
                     {

@@ -46,12 +46,12 @@ namespace EasyFirewall.Messages
         /// <summary>
         /// Creates the message.
         /// </summary>
-        public ShowNotificationMessage(string notificationTextResKey, FirewallAppRuleGroupViewModel newFirewallRules = null, Action<bool> doNotShowAgainSetter = null, int displayTimeout = 15000, params object[] formatArgs)
+        public ShowNotificationMessage(string notificationTextResKey, FirewallAppRuleGroupViewModel newFirewallRules = null, Action<bool> callback = null, int timeoutMillis = 15000, params object[] formatArgs)
         {
             NotificationTextResKey = notificationTextResKey;
             NewFirewallRules = newFirewallRules;
-            DoNotShowAgainSetter = doNotShowAgainSetter;
-            NotificationDuration = displayTimeout;
+            DoNotShowAgainSetter = callback;
+            NotificationDuration = timeoutMillis;
             FormatArgs = formatArgs;
         }
     }

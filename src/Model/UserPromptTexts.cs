@@ -10,7 +10,7 @@ namespace EasyFirewall.Model
         /// <summary>
         /// Prefix of relative resource keys (keys starting with '.').
         /// </summary>
-        private const string ResourcePrefix = "EasyFirewall.Prompt";
+        private const string _resourcePrefix = "EasyFirewall.Prompt";
 
         /// <summary>
         /// The title.
@@ -84,7 +84,7 @@ namespace EasyFirewall.Model
         /// </summary>
         private static string Translate(ILanguage language, string key)
         {
-            key = key.StartsWith('.') ? ResourcePrefix + key : key;
+            key = key.StartsWith('.') ? _resourcePrefix + key : key;
             return language?.GetTranslation(key) ?? key;
         }
     }

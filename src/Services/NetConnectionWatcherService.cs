@@ -22,10 +22,10 @@ namespace EasyFirewall.Services
     /// </summary>
     public class NetConnectionWatcherService : INetConnectionWatcher
     {
-        private const string ProfileClass = "MSFT_NetConnectionProfile";
-        private const uint PublicCategory = 0;
-        private const uint PrivateCategory = 1;
-        private const uint DomainAuthenticatedCategory = 2;
+        private const string _profileClass = "MSFT_NetConnectionProfile";
+        private const uint _publicCategory = 0;
+        private const uint _privateCategory = 1;
+        private const uint _domainAuthenticatedCategory = 2;
         private static readonly TimeSpan _pollInterval = TimeSpan.FromSeconds(3);
 
         private readonly Dispatcher _dispatcher;
@@ -62,7 +62,7 @@ namespace EasyFirewall.Services
         {
             while (true)
             {
-                var profileObjects = WmiHelper.QueryClassObjects(ProfileClass, _log)
+                var profileObjects = WmiHelper.QueryClassObjects(_profileClass, _log)
                     .ToDictionary(p => Guid.Parse((string)p["InstanceID"]));
                 var networks = profileObjects.Select(p => (Id: p.Key, Name: (string)p.Value["Name"],
                     Types: GetInterfaceTypes((string)p.Value["InterfaceAlias"]),
@@ -123,8 +123,8 @@ namespace EasyFirewall.Services
         {
             return networkCategory switch
             {
-                PrivateCategory => FirewallProfiles.Private,
-                DomainAuthenticatedCategory => FirewallProfiles.Domain,
+                _privateCategory => FirewallProfiles.Private,
+                _domainAuthenticatedCategory => FirewallProfiles.Domain,
                 _ => FirewallProfiles.Public
             };
         }
@@ -136,7 +136,7 @@ namespace EasyFirewall.Services
         private void ToggleProfile(object parameter)
         {
             var network = (ConnectedNetworkViewModel)parameter;
-            var category = network.Profile == FirewallProfiles.Public ? PrivateCategory : PublicCategory;
+            var category = network.Profile == FirewallProfiles.Public ? _privateCategory : _publicCategory;
             _log?.Info($"Switching network '{network.DisplayName}' to category {category}...");
             if (_profileObjects.TryGetValue(network.NetworkId, out var profileObject)
                 && WmiHelper.PutNamedItem(profileObject, "NetworkCategory", category, _log))

@@ -20,7 +20,7 @@ namespace AbLanguage
         public void Load(string filePath)
         {
             _texts = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(filePath));
-            LanguageChanged?.Invoke(new LanguageMeta(filePath));
+            LanguageChanged?.Invoke(new LanguageMeta());
         }
 
         /// <inheritdoc/>

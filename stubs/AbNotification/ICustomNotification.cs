@@ -12,14 +12,5 @@ namespace AbNotification.Interface
 
         /// <summary>Raised when the notification wants to be closed.</summary>
         event EventHandler Close;
-
-        /// <summary>Whether the configure button is shown.</summary>
-        bool ShowConfigureButton { get; set; }
-
-        /// <summary>Whether the more info button is shown.</summary>
-        bool ShowMoreInfoButton { get; set; }
-
-        /// <summary>The title.</summary>
-        string Title { get; set; }
     }
 }

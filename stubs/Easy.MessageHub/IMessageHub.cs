@@ -11,7 +11,7 @@ namespace Easy.MessageHub
         /// <summary>Sends the message to every subscriber of its type.</summary>
         void Publish<T>(T message);
 
-        /// <summary>Registers an action for messages of type T; returns the subscription's token.</summary>
-        Guid Subscribe<T>(Action<T> action);
+        /// <summary>Registers an action for messages of type T.</summary>
+        void Subscribe<T>(Action<T> action);
     }
 }

@@ -11,7 +11,7 @@ namespace Easy.MessageHub
     public class MessageHub : IMessageHub
     {
         private readonly object _lock = new object();
-        private readonly Dictionary<Guid, Delegate> _subscriptions = new Dictionary<Guid, Delegate>();
+        private readonly List<Delegate> _subscriptions = new List<Delegate>();
 
         /// <inheritdoc />
         public void Publish<T>(T message)
@@ -19,7 +19,7 @@ namespace Easy.MessageHub
             Action<T>[] actions;
             lock (_lock)
             {
-                actions = _subscriptions.Values.OfType<Action<T>>().ToArray();
+                actions = _subscriptions.OfType<Action<T>>().ToArray();
             }
             foreach (var action in actions)
             {
@@ -28,14 +28,12 @@ namespace Easy.MessageHub
         }
 
         /// <inheritdoc />
-        public Guid Subscribe<T>(Action<T> action)
+        public void Subscribe<T>(Action<T> action)
         {
-            var token = Guid.NewGuid();
             lock (_lock)
             {
-                _subscriptions.Add(token, action);
+                _subscriptions.Add(action);
             }
-            return token;
         }
     }
 }

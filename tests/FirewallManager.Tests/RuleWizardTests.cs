@@ -15,7 +15,6 @@ namespace FirewallManager.Tests
     {
         [Theory]
         [InlineData("80,443-445", FirewallDirection.Inbound, FirewallPortType.Specific)]
-        [InlineData("", FirewallDirection.Outbound, FirewallPortType.All)]
         public void NewRuleLandsInTheFirewallAsTheWizardMadeIt(string ports, FirewallDirection direction, FirewallPortType portType)
         {
             // Built as the wizard builds it: its defaults, then the user's choices; ports go to

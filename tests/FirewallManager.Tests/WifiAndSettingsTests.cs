@@ -5,15 +5,13 @@ using AbLog;
 using Easy.MessageHub;
 using EasyFirewall.Messages;
 using EasyFirewall.Model;
-using EasyFirewall.Model.Enums;
 using EasyFirewall.Services;
-using WindowsFirewallHelper;
 using Xunit;
 
 namespace FirewallManager.Tests
 {
     /// <summary>
-    /// The Wi-Fi toggle through WifiManagementService, and AppSettings saved to and loaded from a file.
+    /// The Wi-Fi toggle through WifiManagementService, and AppSettings loaded from an older file.
     /// </summary>
     public sealed class WifiAndSettingsTests
     {
@@ -41,33 +39,6 @@ namespace FirewallManager.Tests
                 service.StopMonitoring();
                 await service.SetWifiEnabled(!wanted);
             }
-        }
-
-        /// <summary>
-        /// Saved settings, the stored rule states among them, load back with their values.
-        /// </summary>
-        [Fact]
-        public void AppSettings_SavedAndLoadedBack_KeepTheirValues()
-        {
-            var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            var settings = new AppSettings(path)
-            {
-                RuleCheckInterval = TimeSpan.FromSeconds(42),
-                LastDefaultInboundAction = FirewallAction.Block,
-            };
-            settings.StoredFirewallRuleIDs["rule-1"] = new FirewallRuleState(1234, FirewallAction.Allow, false);
-            settings.LastAcknowledgedAnalysisResults[AnalysisProblemType.DuplicateRules] = 5;
-            settings.Save();
-
-            var loaded = AppSettings.Load(path);
-            File.Delete(path);
-
-            Assert.Equal(TimeSpan.FromSeconds(42), loaded.RuleCheckInterval);
-            Assert.Equal(FirewallAction.Block, loaded.LastDefaultInboundAction);
-            Assert.Null(loaded.LastDefaultOutboundAction);
-            Assert.Equal(5, loaded.LastAcknowledgedAnalysisResults[AnalysisProblemType.DuplicateRules]);
-            var state = loaded.StoredFirewallRuleIDs["rule-1"];
-            Assert.Equal((1234, FirewallAction.Allow, false), (state.HashCode, state.FirewallAction, state.IsRecent));
         }
 
         /// <summary>

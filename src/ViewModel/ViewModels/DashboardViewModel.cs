@@ -182,13 +182,13 @@ public class DashboardViewModel : BaseViewModel
                 if (ruleGroup.Rules.Any(r => r.ChangedFromBlockToAllow))
                 {
                     // Notification about a modified rule (block -> allow)
-                    notificationMessage = new ShowNotificationMessage("EasyFirewall.Notification.RuleActionModified", ruleGroup, displayTimeout: 20000,
+                    notificationMessage = new ShowNotificationMessage("EasyFirewall.Notification.RuleActionModified", ruleGroup, timeoutMillis: 20000,
                         formatArgs: ruleGroup.ApplicationName);
                 }
                 else
                 {
                     // Notification about a new firewall rule
-                    notificationMessage = new ShowNotificationMessage("EasyFirewall.Notification.NewRuleCreated", ruleGroup, displayTimeout: 20000,
+                    notificationMessage = new ShowNotificationMessage("EasyFirewall.Notification.NewRuleCreated", ruleGroup, timeoutMillis: 20000,
                         formatArgs: ruleGroup.ApplicationName);
                 }
 
@@ -273,7 +273,7 @@ public class DashboardViewModel : BaseViewModel
         if (SilentModeTimeRemaining <= TimeSpan.Zero && IsSilentModeActive)
         {
             DeactivateSilentMode(interactive: false);
-            _messageHub.Publish(new ShowNotificationMessage("EasyFirewall.Notification.SilentModeEndedNotification", displayTimeout: 15000));
+            _messageHub.Publish(new ShowNotificationMessage("EasyFirewall.Notification.SilentModeEndedNotification", timeoutMillis: 15000));
         }
         else
         {

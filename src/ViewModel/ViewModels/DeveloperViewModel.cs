@@ -142,9 +142,9 @@ namespace EasyFirewall.ViewModel.ViewModels
 		{
 			// Three messages in a row, to see how several notifications are shown together; each
 			// asks to stay 20000 ms.
-			_messageHub.Publish(new ShowNotificationMessage("EasyFirewall.Notification.TestNotification", null, displayTimeout: 20000, formatArgs: "First!"));
-			_messageHub.Publish(new ShowNotificationMessage("EasyFirewall.Notification.TestNotification", null, displayTimeout: 20000, formatArgs: "Second!"));
-			_messageHub.Publish(new ShowNotificationMessage("EasyFirewall.Notification.TestNotification", null, displayTimeout: 20000, formatArgs: "Third!"));
+			_messageHub.Publish(new ShowNotificationMessage("EasyFirewall.Notification.TestNotification", null, timeoutMillis: 20000, formatArgs: "First!"));
+			_messageHub.Publish(new ShowNotificationMessage("EasyFirewall.Notification.TestNotification", null, timeoutMillis: 20000, formatArgs: "Second!"));
+			_messageHub.Publish(new ShowNotificationMessage("EasyFirewall.Notification.TestNotification", null, timeoutMillis: 20000, formatArgs: "Third!"));
 		}
 
 		private void ShowRuleWizard(object obj)

@@ -255,12 +255,12 @@ namespace EasyFirewall.ViewModel.ViewModels
                 Application.Current.MainWindow.ShowInTaskbar = false;
                 if (_settingsViewModel.NotifyOnCloseToTray)
                 {
-                    ShowNotificationMessage msg = new ShowNotificationMessage("EasyFirewall.Notification.RunsInBackground", doNotShowAgainSetter: value =>
+                    ShowNotificationMessage msg = new ShowNotificationMessage("EasyFirewall.Notification.RunsInBackground", callback: value =>
                     {
                         // If the notification reports true, later close-to-tray notifications are
                         // turned off.
                         _settingsViewModel.NotifyOnCloseToTray = !value;
-                    }, displayTimeout: 15000);
+                    }, timeoutMillis: 15000);
                     _messageHub.Publish(msg);
                 }
             }
