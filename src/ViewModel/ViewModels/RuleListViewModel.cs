@@ -3,7 +3,6 @@ using AbGui.Controls.Dialogs.AbMessageBox;
 using AbLanguage.Interface;
 using AbLog.Commons.Interfaces;
 using Easy.MessageHub;
-using EasyFirewall.Helpers;
 using EasyFirewall.Interfaces;
 using EasyFirewall.Messages;
 using EasyFirewall.Model.Enums;
