@@ -3,7 +3,7 @@ using AbLanguage.Interface;
 using System;
 using System.Collections.Generic;
 
-namespace EasyFirewall.Helpers
+namespace EasyFirewall.Helpers.Extensions
 {
     public static class LanguageExtensions
     {

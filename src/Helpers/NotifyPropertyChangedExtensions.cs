@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 
-namespace EasyFirewall.Helpers
+namespace EasyFirewall.Helpers.Extensions
 {
     internal static class NotifyPropertyChangedExtensions
     {

@@ -14,7 +14,7 @@ namespace EasyFirewall.Model
     /// Describes a listed process. ListedSince is the time this object was constructed, not the
     /// process start time.
     /// </summary>
-    public class ProcessInformation
+    public class ProcessInformation : IDisposable
     {
         public string FullPath { get; }
         public ImageSource ApplicationIcon { get; }
@@ -34,6 +34,14 @@ namespace EasyFirewall.Model
 
             // Rebuilds the "since" text whenever the application language changes.
             AbstractApplication.Language.LanguageChanged += OnLanguageChanged;
+        }
+
+        /// <summary>
+        /// Stops following the language when the entry is no longer listed.
+        /// </summary>
+        public void Dispose()
+        {
+            AbstractApplication.Language.LanguageChanged -= OnLanguageChanged;
         }
 
         private void OnLanguageChanged(LanguageMeta newLanguage)
@@ -56,12 +64,14 @@ namespace EasyFirewall.Model
             // A missing file yields a null icon instead of an exception.
             if (File.Exists(FullPath))
             {
-                using (Bitmap bmp = Icon.ExtractAssociatedIcon(FullPath).ToBitmap())
+                using (Icon icon = Icon.ExtractAssociatedIcon(FullPath))
+                using (Bitmap bmp = icon.ToBitmap())
                 {
                     // The stream stays open because BitmapFrame.Create, with the default cache
                     // option, may read from it after this method returns.
                     MemoryStream memory = new MemoryStream();
                     bmp.Save(memory, ImageFormat.Png);
+                    memory.Position = 0;
                     imageSource = BitmapFrame.Create(memory);
                 }
             }

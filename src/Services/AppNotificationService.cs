@@ -30,6 +30,7 @@ namespace EasyFirewall.Services
         private static int _nextMsgId;
 
         private TaskbarIcon _taskbarIcon;
+        private bool _closed;
         public event EventHandler<NotificationClosedEventArgs> NotificationClosed;
 
         public AppNotificationService(NotificationViewModelFactory notificationFactory, NotificationManager notificationManager, Dispatcher dispatcher, IMessageHub messageHub, IAbLog log)
@@ -101,11 +102,14 @@ namespace EasyFirewall.Services
 
         private void ShowTrayIcon()
         {
-            _taskbarIcon = Application.Current.FindResource("EasyFirewallTrayIcon") as TaskbarIcon;
+            // After Close, the icon is not created any more.
+            if (!_closed)
+                _taskbarIcon = Application.Current.FindResource("EasyFirewallTrayIcon") as TaskbarIcon;
         }
 
         public void Close()
         {
+            _closed = true;
             CloseTrayIcon();
         }
         /// <summary>

@@ -53,8 +53,8 @@ namespace EasyFirewall.Services
             string previousFilePath = null, string extension = null,
             params object[] formatArgs)
         {
-            // If extension is null, we assume that previousFilePath will contain one.
-            extension ??= System.IO.Path.GetExtension(previousFilePath) ?? ".exe";
+            // If extension is null, the previous path's extension is taken, or ".exe" if it has none.
+            extension ??= System.IO.Path.GetExtension(previousFilePath) is { Length: > 0 } previousExtension ? previousExtension : ".exe";
 
             string titleTemplate = _language.GetTranslation(titleResKey);
             // formatArgs fill the placeholders of the translated title; a template with more

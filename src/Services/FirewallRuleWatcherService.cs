@@ -121,9 +121,10 @@ namespace EasyFirewall.Services
                     }
                     catch (Exception ex)
                     {
-                        // Any exception is logged and polling goes on; an error that comes back
-                        // every time is retried with no delay, since the delay is skipped.
+                        // Any exception is logged and polling goes on after the same interval, so
+                        // an error that comes back every time is not retried at once.
                         _log?.Error("Unexpected error while checking for new rules and changed default actions. (suppressed)", ex);
+                        cancellationToken.WaitHandle.WaitOne(_appSettings.RuleCheckInterval);
                     }
                 }
 
@@ -163,7 +164,12 @@ namespace EasyFirewall.Services
                         // the new system value becomes the baseline.
                         _appSettings.LastDefaultInboundAction = lastInboundAction;
 
-                        _appSettings.Save();
+                        // The rule check changes the stored rule dictionary, so the settings are
+                        // saved under its lock.
+                        lock (_dictLock)
+                        {
+                            _appSettings.Save();
+                        }
                         _log?.Debug("Finished checking for changed default actions.");
                     }
                     finally
@@ -256,8 +262,10 @@ namespace EasyFirewall.Services
                     // Modify view-model, dictionary entry and current state.
                     fwRule.IsRecent = false;
                     fwRule.ChangedFromBlockToAllow = false;
-                    // Each index throws KeyNotFoundException for a rule that has not been
-                    // recorded, which ends the loop and skips the save.
+                    // A rule deleted from the firewall and purged since the last refresh has no
+                    // entries left.
+                    if (!_latestCheckedRuleIDs.ContainsKey(fwRule.UniqueId) || !_latestCheckedRules.ContainsKey(fwRule.UniqueId))
+                        continue;
                     _appSettings.StoredFirewallRuleIDs[fwRule.UniqueId].IsRecent = false;
                     _latestCheckedRules[fwRule.UniqueId].IsRecent = false;
                     _latestCheckedRuleIDs[fwRule.UniqueId].IsRecent = false;

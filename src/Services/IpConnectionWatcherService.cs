@@ -85,6 +85,7 @@ namespace EasyFirewall.Services
                 foreach (var pid in gone)
                 {
                     ConnectionSummary.LatestProcessInformation.Remove(_listedProcesses[pid]);
+                    _listedProcesses[pid].Dispose();
                     _listedProcesses.Remove(pid);
                 }
                 foreach (var (pid, process) in added)

@@ -57,10 +57,11 @@ namespace EasyFirewall.Services {
 			var enabledHardwareDeviceIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
 			_log?.Info("Querying WMI for relevant network adapters...");
-			ManagementObjectSearcher adapters =
+			using ManagementObjectSearcher adapters =
 				new(new SelectQuery("SELECT * FROM Win32_NetworkAdapter") /*NetEnabled has issues, see below*/);
+			using ManagementObjectCollection adapterObjects = adapters.Get();
 
-			foreach(ManagementObject adapter in adapters.Get().OfType<ManagementObject>()) {
+			foreach(ManagementObject adapter in adapterObjects.OfType<ManagementObject>()) {
 				var name = string.Empty;
 				var netEnabled = false;
 				var statusstr = string.Empty;
@@ -79,11 +80,12 @@ namespace EasyFirewall.Services {
 
 			_log?.Info("Querying WMI for relevant network device states...");
 			// This is reliable
-			var devices = new ManagementObjectSearcher("Select Name, Status, DeviceID from Win32_PnPEntity");
+			using var devices = new ManagementObjectSearcher("Select Name, Status, DeviceID from Win32_PnPEntity");
 
 			if(devices != null) {
 				adapterStates = new Dictionary<string, bool>(enabledHardwareDeviceIds.Count);
-				foreach(var device in devices.Get().OfType<ManagementObject>()) {
+				using var deviceObjects = devices.Get();
+				foreach(var device in deviceObjects.OfType<ManagementObject>()) {
 					var deviceId = device.GetPropertyValue("DeviceID").ToString();
 					if(enabledHardwareDeviceIds.Contains(deviceId)) {
 						var name = device.GetPropertyValue("Name").ToString();
@@ -121,8 +123,9 @@ namespace EasyFirewall.Services {
 				// before.
 				RefreshSavedAdapterStates();
 
-				var devices = new ManagementObjectSearcher(new SelectQuery("Select DeviceID, Name from Win32_PnPEntity"));
-				foreach(var device in devices.Get().OfType<ManagementObject>()) {
+				using var devices = new ManagementObjectSearcher(new SelectQuery("Select DeviceID, Name from Win32_PnPEntity"));
+				using var deviceObjects = devices.Get();
+				foreach(var device in deviceObjects.OfType<ManagementObject>()) {
 					string deviceId = null;
 					try {
 						deviceId = (string)device["DeviceID"];

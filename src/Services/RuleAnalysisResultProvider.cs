@@ -29,7 +29,10 @@ namespace EasyFirewall.Services
         private readonly IAbLog _log;
         private int? _previousResultHash;
 
-        public IEnumerable<AnalysisResultEntryViewModel> LatestResults => _results;
+        public IEnumerable<AnalysisResultEntryViewModel> LatestResults
+        {
+            get { lock (_resultsLock) return _results.ToList(); }
+        }
 
         private readonly List<AnalysisResultEntryViewModel> _results = new List<AnalysisResultEntryViewModel>();
         private readonly object _resultsLock = new object();
@@ -82,7 +85,7 @@ namespace EasyFirewall.Services
             lock (_resultsLock)
             {
                 // Results are replaced in one locked step, so a run never mixes with an earlier
-                // one. LatestResults still exposes the live list without the lock.
+                // one. LatestResults and the published message get copies taken under the lock.
                 _results.Clear();
                 _results.AddRange(localResults);
 
@@ -92,7 +95,7 @@ namespace EasyFirewall.Services
                 if (_previousResultHash != currentHash && options.HasFlag(AnalysisStartOptions.NotifyOnChangedResults))
                 {
                     _log?.Info("Publishing notification about changed analysis results...");
-                    _messageHub.Publish(new AnalysisResultsChanged(_results));
+                    _messageHub.Publish(new AnalysisResultsChanged(_results.ToList()));
                 }
                 // The hash is stored even when no notification was asked for. A later notifying
                 // run then compares against this run, not the last published one.

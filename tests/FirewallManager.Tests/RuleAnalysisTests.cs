@@ -130,12 +130,15 @@ namespace FirewallManager.Tests
             await _analysis.StartAnalysis(CancellationToken.None, AnalysisStartOptions.ForceRefetchRules);
             await _analysis.StartAnalysis(CancellationToken.None, notify);
             Assert.Empty(published);
+            // What a consumer holds is not refilled by a later run.
+            var earlierResults = _analysis.LatestResults;
 
             _rules.Add("RA missing 2", "/nonexistent/ra-2.exe");
             await _analysis.StartAnalysis(CancellationToken.None, notify);
             await _analysis.StartAnalysis(CancellationToken.None, notify);
 
             Assert.Equal(2, Assert.Single(published).CurrentResults.Count(e => e.Rule.Name.StartsWith("RA ")));
+            Assert.Equal(1, earlierResults.Count(e => e.Rule.Name.StartsWith("RA ")));
         }
 
         /// <summary>

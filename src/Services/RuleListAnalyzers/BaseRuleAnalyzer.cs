@@ -48,9 +48,9 @@ namespace EasyFirewall.Services.RuleListAnalyzers
                 try
                 {
                     // Only enabled, non-default rules take part, and those whose application name
-                    // is "System" are skipped. A rule that is not IFirewallRuleEx is dropped, and
-                    // a null ApplicationName would throw here and end as Error.
-                    rules = rules.Where(r => r.IsEnable && !r.ApplicationName.Equals("System", StringComparison.OrdinalIgnoreCase) && r is IFirewallRuleEx ex && !ex.IsDefaultRule);
+                    // is "System" are skipped. A rule that is not IFirewallRuleEx is dropped; one
+                    // with no application name (a port or service rule) takes part.
+                    rules = rules.Where(r => r.IsEnable && !string.Equals(r.ApplicationName, "System", StringComparison.OrdinalIgnoreCase) && r is IFirewallRuleEx ex && !ex.IsDefaultRule);
                     runState = StartAnalysisInternal(rules, affectedRules, cancellationToken);
                 }
                 catch (Exception ex)

@@ -43,7 +43,10 @@ namespace EasyFirewall.Services.RuleListAnalyzers
 
                 // The path is expanded so that values like %SystemRoot%\... can be checked on
                 // disk. Variables that cannot be resolved stay as literal text, so the file is not
-                // found and the rule is reported.
+                // found and the rule is reported. A rule with no application name (a port or
+                // service rule) names no file to check.
+                if (rule.ApplicationName == null)
+                    continue;
                 string expandedPath = Environment.ExpandEnvironmentVariables(rule.ApplicationName);
                 if (!File.Exists(expandedPath))
                 {
