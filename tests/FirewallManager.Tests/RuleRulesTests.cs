@@ -28,13 +28,25 @@ namespace FirewallManager.Tests
         }
 
         /// <summary>
-        /// Rules read separately with equal values are equal; another remote port makes them differ.
+        /// Rules read separately with equal values are equal and hash alike, whatever their IDs;
+        /// another remote port, or local and remote ports swapped, makes them differ.
         /// </summary>
         [Fact]
         public void ViewModelsOfEqualRulesAreEqual_AndADifferentRemotePortIsNot()
         {
             Assert.True(ViewModelOf(FirewallAction.Allow, 443).Equals(ViewModelOf(FirewallAction.Allow, 443)));
             Assert.False(ViewModelOf(FirewallAction.Allow, 443).Equals(ViewModelOf(FirewallAction.Allow, 80)));
+
+            var swapped = ViewModelOf(FirewallAction.Allow, 80);
+            swapped.LocalPorts = new ushort[] { 443 };
+            var rule = ViewModelOf(FirewallAction.Allow, 443);
+            rule.LocalPorts = new ushort[] { 80 };
+            Assert.False(rule.Equals(swapped));
+
+            var first = new FirewallRuleViewModel("RR", FirewallProfiles.Private, "id-1", _log) { Name = "RR" };
+            var second = new FirewallRuleViewModel("RR", FirewallProfiles.Private, "id-2", _log) { Name = "RR" };
+            Assert.True(first.Equals(second));
+            Assert.Equal(first.GetHashCode(), second.GetHashCode());
         }
 
         /// <summary>

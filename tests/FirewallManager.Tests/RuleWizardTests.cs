@@ -28,6 +28,9 @@ namespace FirewallManager.Tests
                 Name = "Wizard rule " + direction,
                 ApplicationName = @"C:\Apps\tool.exe"
             };
+            // A new rule has no ports, and so no port texts.
+            Assert.Null(rule.LocalPortsAsStrings);
+            Assert.Null(rule.RemotePortsAsStrings);
             bool specifiesPorts = ports.Length > 0;
             if (specifiesPorts)
             {

@@ -80,10 +80,12 @@ namespace EasyFirewall.ViewModel.ViewModels
             // ApplicationIcon stays null when the file is not found.
             if (File.Exists(ApplicationPath))
             {
-                using (var bmp = Icon.ExtractAssociatedIcon(ApplicationPath).ToBitmap())
+                using (var icon = Icon.ExtractAssociatedIcon(ApplicationPath))
+                using (var bmp = icon.ToBitmap())
                 {
                     var stream = new MemoryStream();
                     bmp.Save(stream, ImageFormat.Png);
+                    stream.Position = 0;
 
                     ApplicationIcon = BitmapFrame.Create(stream);
                 }

@@ -221,9 +221,8 @@ namespace EasyFirewall.ViewModel.ViewModels
         {
             get
             {
-                // This dereferences LocalPorts, so it throws when both the numeric and string
-                // forms are null.
-                if ( _localPortsAsStrings == null && LocalPorts.Length > 0 )
+                // With neither the numeric nor the string form set, the result stays null.
+                if ( _localPortsAsStrings == null && LocalPorts?.Length > 0 )
                     _localPortsAsStrings = PortHelper.PortsToString( LocalPorts ).Split( ',' );
 
                 return _localPortsAsStrings;
@@ -311,8 +310,8 @@ namespace EasyFirewall.ViewModel.ViewModels
         {
             get
             {
-                // Same rule as the local form: this throws when both remote forms are null.
-                if ( _remotePortsAsStrings == null && RemotePorts.Length > 0 )
+                // Same rule as the local form: with neither remote form set, the result stays null.
+                if ( _remotePortsAsStrings == null && RemotePorts?.Length > 0 )
                     _remotePortsAsStrings = PortHelper.PortsToString( RemotePorts ).Split( ',' );
 
                 return _remotePortsAsStrings;
@@ -421,8 +420,8 @@ namespace EasyFirewall.ViewModel.ViewModels
             // read.
             _isEditable = new Lazy<bool>( () => FirewallRuleHelper.UsesOnlySupportedConditions( this ) );
 
-            // The array hash codes are reference-based, so two equal rules read separately usually
-            // get different IDs.
+            // Addresses and ports enter by their text form, so the same rule read again gets the
+            // same ID; null counts as empty.
             UniqueId = HashHelper.GetXXHash( _friendlyName + Name
                                            + Action
                                            + ApplicationName
@@ -431,10 +430,10 @@ namespace EasyFirewall.ViewModel.ViewModels
                                            + Scope
                                            + ServiceName
                                            + rule.Profiles.GetHashCode()
-                                           + rule.LocalAddresses.GetHashCode()
-                                           + rule.LocalPorts.GetHashCode()
-                                           + rule.RemoteAddresses.GetHashCode()
-                                           + rule.RemotePorts.GetHashCode() ).ToString();
+                                           + AddressHelper.AddressesToString( rule.LocalAddresses ?? Array.Empty<IAddress>() )
+                                           + PortHelper.PortsToString( rule.LocalPorts ?? Array.Empty<ushort>() )
+                                           + AddressHelper.AddressesToString( rule.RemoteAddresses ?? Array.Empty<IAddress>() )
+                                           + PortHelper.PortsToString( rule.RemotePorts ?? Array.Empty<ushort>() ) ).ToString();
         }
 
         public override bool Equals( object? obj )
@@ -556,8 +555,8 @@ namespace EasyFirewall.ViewModel.ViewModels
 
         public override int GetHashCode()
         {
-            // Unlike Equals, this includes UniqueId and leaves out addresses, remote ports, scope
-            // and service name.
+            // Covers part of what Equals compares (it leaves out addresses, remote ports, scope
+            // and service name), so rules that are equal hash alike.
             return GetPropertyHashCode( this,
                                           FirewallRuleProperty.Action
                                         | FirewallRuleProperty.ApplicationName
@@ -568,8 +567,7 @@ namespace EasyFirewall.ViewModel.ViewModels
                                         | FirewallRuleProperty.LocalPortType
                                         | FirewallRuleProperty.Name
                                         | FirewallRuleProperty.Profiles
-                                        | FirewallRuleProperty.Protocol
-                                        | FirewallRuleProperty.UniqueId );
+                                        | FirewallRuleProperty.Protocol );
         }
 
         /// <inheritdoc />
@@ -596,7 +594,7 @@ namespace EasyFirewall.ViewModel.ViewModels
             void AddDistinctProperty( FirewallRuleProperty property, Func<int> propertyHashCalc )
             {
                 if ( propertiesToHash.HasFlag( property ) )
-                    hashCode *= -1521134295 + propertyHashCalc();
+                    hashCode = hashCode * -1521134295 + propertyHashCalc();
             }
 
             // This always reads this instance's UniqueId, not the passed rule's, even when hashing

@@ -22,6 +22,7 @@ public class GeneralMessageBoxViewModel : BaseViewModel, IAbMessageBoxResultComm
     {
         Texts = promptTexts;
         Buttons = buttons;
+        DefaultResult = defaultResult;
 
         // Neutral and any unlisted type leave IconTemplate null. Info and Warning use
         // TryFindResource, which yields null for a missing key.

@@ -305,8 +305,8 @@ namespace EasyFirewall.ViewModel.ViewModels
 
         public static ValidationResult ValidateApplicationPath(string applicationPath, ValidationContext context)
         {
-            // Environment variables are expanded only for this check. CanGoToNextStep and
-            // CanFinalize call File.Exists on the raw path.
+            // Environment variables are expanded for this check, as they are in CanGoToNextStep
+            // and CanFinalize.
             if (!string.IsNullOrWhiteSpace(applicationPath) &&
                 File.Exists(Environment.ExpandEnvironmentVariables(applicationPath)))
             {
@@ -398,7 +398,7 @@ namespace EasyFirewall.ViewModel.ViewModels
                     // This check runs inside CanExecute, so it is re-evaluated on every command
                     // requery and refreshes the error display each time.
                     Validate(ApplicationPath, nameof(ApplicationPath));
-                    canGoToNext = File.Exists(NewRule.ApplicationName);
+                    canGoToNext = File.Exists(Environment.ExpandEnvironmentVariables(NewRule.ApplicationName ?? string.Empty));
                     break;
 
                 case RuleCreationStep.ProtocolAndPorts:
@@ -438,7 +438,7 @@ namespace EasyFirewall.ViewModel.ViewModels
             // whenever the user jumps between tabs.
             if (IsEditMode && CurrentStep != RuleCreationStep.Finalize)
             {
-                WizardTabsClickable = canGoToNext && File.Exists(NewRule.ApplicationName);
+                WizardTabsClickable = canGoToNext && File.Exists(Environment.ExpandEnvironmentVariables(NewRule.ApplicationName ?? string.Empty));
                 RefreshSummaryText();
             }
 
@@ -446,7 +446,7 @@ namespace EasyFirewall.ViewModel.ViewModels
         }
 
         private bool CanFinalize(object obj)
-            => File.Exists(NewRule.ApplicationName) && CanGoToNextStep(obj);
+            => File.Exists(Environment.ExpandEnvironmentVariables(NewRule.ApplicationName ?? string.Empty)) && CanGoToNextStep(obj);
 
         private async Task GoToNextStep()
         {
