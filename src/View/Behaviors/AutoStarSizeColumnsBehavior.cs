@@ -27,8 +27,11 @@ namespace EasyFirewall.View.Behaviors
         private void DataGrid_Loaded(object sender, RoutedEventArgs e)
         {
             // Handlers are attached only after Loaded, so measurements are taken from a grid that
-            // has been laid out.
+            // has been laid out. Removing them first keeps one subscription each when the grid is
+            // loaded again.
+            AssociatedObject.LoadingRow -= DataGrid_LoadingRow;
             AssociatedObject.LoadingRow += DataGrid_LoadingRow;
+            AssociatedObject.SizeChanged -= DataGrid_SizeChanged;
             AssociatedObject.SizeChanged += DataGrid_SizeChanged;
         }
 
@@ -80,8 +83,11 @@ namespace EasyFirewall.View.Behaviors
                     columnWidths[i++] = column.ActualWidth;
                 }
 
-                // If every ActualWidth is 0, sumWidth is 0 and each ratio becomes NaN.
+                // If every ActualWidth is 0 (the grid is not measured yet or hidden), there are no
+                // ratios to take and the widths are left as they are.
                 var sumWidth = columnWidths.Sum();
+                if (sumWidth == 0)
+                    return;
 
                 i = 0;
                 foreach (DataGridColumn column in AssociatedObject.Columns)

@@ -407,9 +407,9 @@ namespace EasyFirewall.View.Controls
             base.OnApplyTemplate();
 
             // A ToolTip already present when the template is applied counts as explicit, and
-            // automatic updates are then skipped for the life of the control. If OnApplyTemplate
-            // runs again after UpdateToolTip has set a value, that value also counts as explicit.
-            _explicitToolTipSet = ToolTip != null;
+            // automatic updates are then skipped for the life of the control. A value that
+            // UpdateToolTip set before (a current value) does not count.
+            _explicitToolTipSet = ToolTip != null && !DependencyPropertyHelper.GetValueSource(this, ToolTipProperty).IsCurrent;
             UpdateToolTip();
         }
 

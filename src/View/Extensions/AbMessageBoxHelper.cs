@@ -53,7 +53,8 @@ public static class AbMessageBoxHelper
         if (sender is DependencyObject associatedObject)
         {
             // Panels are searched on Loaded because visual children are only in place once the
-            // element is loaded.
+            // element is loaded; once is enough, as the handlers stay when it is loaded again.
+            ((FrameworkElement)associatedObject).Loaded -= OnLoaded;
             foreach (var panel in associatedObject.FindVisualChildren<AbMessageBoxPanel>())
             {
                 panel.MainPanel.ChildrenChanged += (_, _) =>

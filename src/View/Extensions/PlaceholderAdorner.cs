@@ -26,6 +26,7 @@ internal class PlaceholderAdorner : Adorner
                 AdornedControl.Margin.Left + AdornedControl.Padding.Left,
                 AdornedControl.Margin.Top + AdornedControl.Padding.Top, 0, 0)
         };
+        AddVisualChild(_contentPresenter);
 
         // Follows the control's IsVisible so the hint disappears along with a hidden or collapsed
         // control.

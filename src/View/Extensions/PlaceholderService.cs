@@ -49,6 +49,7 @@ public static class PlaceholderService
                 textBox.GotMouseCapture -= InvalidateControlPlaceholder;
                 textBox.LostMouseCapture -= InitControlPlaceholder;
                 textBox.TextChanged -= TextChanged;
+                RemovePlaceholder(textBox);
             }
         }
     }
