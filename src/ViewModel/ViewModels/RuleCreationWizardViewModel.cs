@@ -398,7 +398,7 @@ namespace EasyFirewall.ViewModel.ViewModels
                     // This check runs inside CanExecute, so it is re-evaluated on every command
                     // requery and refreshes the error display each time.
                     Validate(ApplicationPath, nameof(ApplicationPath));
-                    canGoToNext = File.Exists(Environment.ExpandEnvironmentVariables(NewRule.ApplicationName ?? string.Empty));
+                    canGoToNext = ApplicationFileExists;
                     break;
 
                 case RuleCreationStep.ProtocolAndPorts:
@@ -438,7 +438,7 @@ namespace EasyFirewall.ViewModel.ViewModels
             // whenever the user jumps between tabs.
             if (IsEditMode && CurrentStep != RuleCreationStep.Finalize)
             {
-                WizardTabsClickable = canGoToNext && File.Exists(Environment.ExpandEnvironmentVariables(NewRule.ApplicationName ?? string.Empty));
+                WizardTabsClickable = canGoToNext && ApplicationFileExists;
                 RefreshSummaryText();
             }
 
@@ -446,7 +446,13 @@ namespace EasyFirewall.ViewModel.ViewModels
         }
 
         private bool CanFinalize(object obj)
-            => File.Exists(Environment.ExpandEnvironmentVariables(NewRule.ApplicationName ?? string.Empty)) && CanGoToNextStep(obj);
+            => ApplicationFileExists && CanGoToNextStep(obj);
+
+        /// <summary>
+        /// Whether the rule's application file exists, with environment variables expanded.
+        /// </summary>
+        private bool ApplicationFileExists
+            => File.Exists(Environment.ExpandEnvironmentVariables(NewRule.ApplicationName ?? string.Empty));
 
         private async Task GoToNextStep()
         {
