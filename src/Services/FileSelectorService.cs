@@ -128,8 +128,7 @@ namespace EasyFirewall.Services
                 if (result == true)
                 {
                     // Open document
-                    string filename = dlg.FileName;
-                    return filename;
+                    return dlg.FileName;
                 }
 
             }

@@ -21,11 +21,11 @@ namespace EasyFirewall.Services {
 		}
 
 		public async Task<bool> DisableAdapters() {
-			return await Task<bool>.Run(() => { return SwitchStatesTo(false); });
+			return await Task.Run(() => SwitchStatesTo(false));
 		}
 
 		public async Task<bool> EnableAdapters() {
-			return await Task<bool>.Run(() => { return SwitchStatesTo(true); });
+			return await Task.Run(() => SwitchStatesTo(true));
 		}
 
 		public bool CheckAnyAdaptersEnabled() {
@@ -54,7 +54,7 @@ namespace EasyFirewall.Services {
 
 			// Case-insensitive so the PnP DeviceID matches the adapter's PNPDeviceID regardless of
 			// casing.
-			var enabledHardwareDeviceIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+			var adapterDeviceIds = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
 			_log?.Info("Querying WMI for relevant network adapters...");
 			using ManagementObjectSearcher adapters =
@@ -64,17 +64,17 @@ namespace EasyFirewall.Services {
 			foreach(ManagementObject adapter in adapterObjects.OfType<ManagementObject>()) {
 				var name = string.Empty;
 				var netEnabled = false;
-				var statusstr = string.Empty;
-				var pniDeviceId = string.Empty;
+				var connectionStatus = string.Empty;
+				var pnpDeviceId = string.Empty;
 				// Every adapter is collected whatever its NetEnabled value. An adapter is skipped
 				// only when one of these properties cannot be read.
 				if(SafeSetFromNamedItem(adapter, "name", ref name, _log) &&
 				   SafeSetFromNamedItem(adapter, "NetEnabled", ref netEnabled, _log) && /*Not reliable, see below*/
-				   SafeSetFromNamedItem(adapter, "NetConnectionStatus", ref statusstr, _log) &&
-				   SafeSetFromNamedItem(adapter, "PNPDeviceID", ref pniDeviceId, _log)) {
-					_log?.Info($"Adapter: {name}\n" + $"Enabled: {netEnabled}\n" + $"Status: {statusstr}\n" +
-					           $"ID: {pniDeviceId}\n" + "--- --- ---");
-					enabledHardwareDeviceIds.Add(pniDeviceId);
+				   SafeSetFromNamedItem(adapter, "NetConnectionStatus", ref connectionStatus, _log) &&
+				   SafeSetFromNamedItem(adapter, "PNPDeviceID", ref pnpDeviceId, _log)) {
+					_log?.Info($"Adapter: {name}\n" + $"Enabled: {netEnabled}\n" + $"Status: {connectionStatus}\n" +
+					           $"ID: {pnpDeviceId}\n" + "--- --- ---");
+					adapterDeviceIds.Add(pnpDeviceId);
 				}
 			}
 
@@ -83,22 +83,22 @@ namespace EasyFirewall.Services {
 			using var devices = new ManagementObjectSearcher("Select Name, Status, DeviceID from Win32_PnPEntity");
 
 			if(devices != null) {
-				adapterStates = new Dictionary<string, bool>(enabledHardwareDeviceIds.Count);
+				adapterStates = new Dictionary<string, bool>(adapterDeviceIds.Count);
 				using var deviceObjects = devices.Get();
 				foreach(var device in deviceObjects.OfType<ManagementObject>()) {
 					var deviceId = device.GetPropertyValue("DeviceID").ToString();
-					if(enabledHardwareDeviceIds.Contains(deviceId)) {
+					if(adapterDeviceIds.Contains(deviceId)) {
 						var name = device.GetPropertyValue("Name").ToString();
-						var statusstr = device.GetPropertyValue("Status").ToString();
-						var hardwareOperational = StatusIsOperational(statusstr);
-						_log?.Info($"Device '{name}' status: {hardwareOperational} ('{statusstr}') - ID: {deviceId}");
+						var status = device.GetPropertyValue("Status").ToString();
+						var hardwareOperational = StatusIsOperational(status);
+						_log?.Info($"Device '{name}' status: {hardwareOperational} ('{status}') - ID: {deviceId}");
 						// Keys are lowercased because SwitchStatesTo lowercases each DeviceID
 						// before looking it up.
 						adapterStates.Add(deviceId.ToLower(), hardwareOperational);
 						// Removing the matched ID means a repeated DeviceID from the PnP query,
 						// even one differing only in case, is never matched twice. A second match
 						// would make Dictionary.Add throw on the duplicate key.
-						enabledHardwareDeviceIds.Remove(deviceId);
+						adapterDeviceIds.Remove(deviceId);
 						anyEnabled |= hardwareOperational;
 					}
 				}
@@ -114,7 +114,7 @@ namespace EasyFirewall.Services {
 		private static readonly object _wmiLock = new();
 
 		private bool SwitchStatesTo(bool newState) {
-			var anychange = false;
+			var anyChange = false;
 
 			lock(_wmiLock) {
 				// Takes the snapshot before switching. If any adapter is still operational, the
@@ -134,12 +134,12 @@ namespace EasyFirewall.Services {
 						continue;
 					}
 
-					if(_appSettings.NetworkAdapterDeviceStates.TryGetValue(deviceId, out var changeTo)) {
+					if(_appSettings.NetworkAdapterDeviceStates.TryGetValue(deviceId, out var wasOperational)) {
 						var methodInvoked = false;
 						// Disabling hits every saved device, operational or not. Enabling touches
 						// only those saved as operational.
 						if(newState == true) {
-							if(changeTo) {
+							if(wasOperational) {
 								_log?.Info($"Enabling adapter ID: {deviceId}");
 								// Counts as a change only when the WMI method returns 0.
 								methodInvoked = InvokeWmiMethod(device, "Enable", _log).Equals(0U);
@@ -150,21 +150,21 @@ namespace EasyFirewall.Services {
 							_log?.Info($"Disabling adapter ID: {deviceId}");
 							methodInvoked = InvokeWmiMethod(device, "Disable", _log).Equals(0U);
 						}
-						anychange |= methodInvoked;
+						anyChange |= methodInvoked;
 					}
 				}
 			}
 
-			return anychange;
+			return anyChange;
 		}
 
 		/// <summary>
 		/// Matches are exact and case-sensitive. Any other status, including an empty one, counts
 		/// as not operational.
 		/// </summary>
-		private static bool StatusIsOperational(string statustr) {
+		private static bool StatusIsOperational(string status) {
 			// NEVER return false if the adapter is degraded or predices failure!! DONT CHANGE THIS
-			return (statustr == "OK") || (statustr == "Degraded") || (statustr == "Pred Fail");
+			return (status == "OK") || (status == "Degraded") || (status == "Pred Fail");
 		}
 	}
 }

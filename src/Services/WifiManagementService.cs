@@ -79,7 +79,7 @@ namespace EasyFirewall.Services
 
                 var interfaces = NativeWifi.EnumerateInterfaces();
                 bool success = true;
-                success = await Task.Run(() =>
+                return await Task.Run(() =>
                 {
                     _log?.Info((isWifiEnabled ? "Enabling" : "Disabling") + " radio on all interfaces...");
                     foreach (var guid in interfaces.Select(i => i.Id))
@@ -90,7 +90,6 @@ namespace EasyFirewall.Services
                     }
                     return success;
                 });
-                return success;
             }
             catch (Exception ex)
             {
