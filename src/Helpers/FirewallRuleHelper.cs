@@ -117,38 +117,38 @@ namespace EasyFirewall.Helpers
         /// </summary>
         public static void SaveModifiedRule(FirewallRuleViewModel rule, IAbLog log)
         {
-            var someChangedHappened = false;
+            var ruleChanged = false;
 
             if (WmiHelper.GetClassObject("MSFT_NetFirewallRule", rule.UniqueId, out ManagementObject wmiRule,
                 false))
             {
                 // The non-short-circuit | makes every property get compared and set; with || the
                 // later setters would be skipped once one reported a change.
-                someChangedHappened |=
+                ruleChanged |=
                     SetWmiObjectPropertyIfChanged(wmiRule, "Action", FirewallActionToWmiValue(rule.Action)) |
                     SetWmiObjectPropertyIfChanged(wmiRule, "ElementName", rule.Name) |
                     SetWmiObjectPropertyIfChanged(wmiRule, "Direction", FirewallDirectionToWmiValue(rule.Direction)) |
                     SetWmiObjectPropertyIfChanged(wmiRule, "Enabled", BoolToWmiValue(rule.IsEnabled)) |
                     SetWmiObjectPropertyIfChanged(wmiRule, "Profiles", (int)rule.Profiles != int.MaxValue ? (ushort)rule.Profiles : (ushort)0);
 
-                if (someChangedHappened)
+                if (ruleChanged)
                     wmiRule.Put();
 
                 if (WmiHelper.GetClassObject("MSFT_NetProtocolPortFilter", rule.UniqueId, out ManagementObject wmiProtocolPort,
                     false, log: log))
                 {
-                    var someChangedHappenedForPorts = false;
+                    var portFilterChanged = false;
 
                     // With protocol Any or null the port lists are cleared, since port conditions
                     // only go with a concrete protocol.
                     var noPorts = (rule.Protocol == FirewallProtocol.Any || rule.Protocol == null);
 
-                    someChangedHappenedForPorts |= SetWmiObjectPropertyIfChanged(wmiProtocolPort, "LocalPort", noPorts ? null : rule.LocalPortsAsStrings);
-                    someChangedHappenedForPorts |= SetWmiObjectPropertyIfChanged(wmiProtocolPort, "RemotePort", noPorts ? null : rule.RemotePortsAsStrings);
+                    portFilterChanged |= SetWmiObjectPropertyIfChanged(wmiProtocolPort, "LocalPort", noPorts ? null : rule.LocalPortsAsStrings);
+                    portFilterChanged |= SetWmiObjectPropertyIfChanged(wmiProtocolPort, "RemotePort", noPorts ? null : rule.RemotePortsAsStrings);
                     // The protocol is stored as its ToString() text, or null when it has none.
-                    someChangedHappenedForPorts |= SetWmiObjectPropertyIfChanged(wmiProtocolPort, "Protocol", rule.Protocol?.ToString());
+                    portFilterChanged |= SetWmiObjectPropertyIfChanged(wmiProtocolPort, "Protocol", rule.Protocol?.ToString());
 
-                    if (someChangedHappenedForPorts)
+                    if (portFilterChanged)
                         wmiProtocolPort.Put();
                 }
 
@@ -212,8 +212,8 @@ namespace EasyFirewall.Helpers
 
         /// <summary>
         /// Reads the value names under the firewall's default-policy registry key once and caches
-        /// them; GGetFirewallRuleFromWMI compares these against InstanceID to set IsDefaultRule. If
-        /// the key is missing, k is null and this throws.
+        /// them; GetFirewallRuleFromWMI compares these against InstanceID to set IsDefaultRule. If
+        /// the key is missing, key is null and this throws.
         /// </summary>
         public static ISet<string> GetWindowsDefaultFirewallRuleIds(IAbLog log)
         {
@@ -221,8 +221,8 @@ namespace EasyFirewall.Helpers
                 return _defaultRuleIds;
 
             log?.Info("Reading default rules from registry...");
-            using (var k = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\SharedAccess\Defaults\FirewallPolicy\FirewallRules"))
-                _defaultRuleIds = new HashSet<string>(k.GetValueNames());
+            using (var key = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Services\SharedAccess\Defaults\FirewallPolicy\FirewallRules"))
+                _defaultRuleIds = new HashSet<string>(key.GetValueNames());
             log?.Info($"Got {_defaultRuleIds.Count} default rules from registry.");
 
             return _defaultRuleIds;
@@ -362,12 +362,12 @@ namespace EasyFirewall.Helpers
         static void GetFirewallRulesFromWFH(List<FirewallRuleViewModel> rules, bool ignoreApplicationNameNull, IAbLog log)
         {
             log?.Debug("Fetching firewall rules using INetFwPolicy API...");
-            foreach (var fwFWRule in FirewallManager.Instance.Rules)
+            foreach (var firewallRule in FirewallManager.Instance.Rules)
             {
-                if (ignoreApplicationNameNull && string.IsNullOrWhiteSpace(fwFWRule.ApplicationName))
+                if (ignoreApplicationNameNull && string.IsNullOrWhiteSpace(firewallRule.ApplicationName))
                     continue;
 
-                var fwRule = new FirewallRuleViewModel(fwFWRule, log);
+                var fwRule = new FirewallRuleViewModel(firewallRule, log);
 
                 rules.Add(fwRule);
             }
@@ -377,10 +377,10 @@ namespace EasyFirewall.Helpers
         /// Joins the parts with commas so PortHelper parses them as a single list; a null input
         /// gives an empty array.
         /// </summary>
-        public static ushort[] GetPortsFromStrings(string[] portstr)
+        public static ushort[] GetPortsFromStrings(string[] portStrings)
         {
-            if (portstr == null) return Array.Empty<ushort>();
-            return PortHelper.StringToPorts(string.Join(",", portstr));
+            if (portStrings == null) return Array.Empty<ushort>();
+            return PortHelper.StringToPorts(string.Join(",", portStrings));
         }
 
         /// <summary>
@@ -403,10 +403,10 @@ namespace EasyFirewall.Helpers
             return FirewallPortType.Undefined;
         }
 
-        static IAddress[] StringToAddresses(string[] str)
+        static IAddress[] StringToAddresses(string[] addresses)
         {
-            if (str == null) return Array.Empty<IAddress>();
-            return AddressHelper.StringToAddresses(string.Join(",", str));
+            if (addresses == null) return Array.Empty<IAddress>();
+            return AddressHelper.StringToAddresses(string.Join(",", addresses));
         }
 
         static FirewallScope GetScope(IAddress[] remoteAddresses)

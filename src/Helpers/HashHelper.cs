@@ -17,15 +17,13 @@ namespace EasyFirewall.Helpers
         public static ulong GetXXHash(string data)
         {
             var dataBytes = Encoding.UTF8.GetBytes(data);
-            var hash = XXH64.DigestOf(dataBytes, 0, dataBytes.Length);
-
-            return hash;
+            return XXH64.DigestOf(dataBytes, 0, dataBytes.Length);
         }
 
         /// <summary>
         /// Converts hash bytes to a lowercase hex string (https://stackoverflow.com/a/30556629)
         /// </summary>
-        public static string HashBytesToString5(byte[] hashBytes)
+        public static string HashBytesToString(byte[] hashBytes)
         {
             var length = hashBytes.Length * 2; // Length in chars - it's base-16
             var result = new char[length];

@@ -130,12 +130,12 @@ namespace EasyFirewall.Helpers
 
             foreach (var data in datas)
             {
-                var newIp = new IPAddress(BitConverter.GetBytes(data.dwLocalAddr));
+                var localIp = new IPAddress(BitConverter.GetBytes(data.dwLocalAddr));
                 var port = BitConverter.GetBytes(data.dwLocalPort);
                 // The port is stored in network byte order in the low two bytes. Bytes 0x1F,0x90
                 // give 0x1F*256+0x90 = 8080.
-                var portueInt = port[0] * 0x100 + port[1];
-                yield return new UdpConnection(newIp, portueInt, (int) data.dwOwningPid);
+                var localPortNumber = port[0] * 0x100 + port[1];
+                yield return new UdpConnection(localIp, localPortNumber, (int) data.dwOwningPid);
             }
         }
 
@@ -177,17 +177,17 @@ namespace EasyFirewall.Helpers
 
             foreach (var data in datas)
             {
-                var newIp = new IPAddress(BitConverter.GetBytes(data.dwLocalAddr));
+                var localIp = new IPAddress(BitConverter.GetBytes(data.dwLocalAddr));
                 var remoteIp = new IPAddress(BitConverter.GetBytes(data.dwRemoteAddr));
                 var port = BitConverter.GetBytes(data.dwLocalPort);
                 var remotePort = BitConverter.GetBytes(data.dwRemotePort);
 
-                var portueInt = port[0] * 0x100 + port[1];
-                var remoteportueInt = remotePort[0] * 0x100 + remotePort[1];
+                var localPortNumber = port[0] * 0x100 + port[1];
+                var remotePortNumber = remotePort[0] * 0x100 + remotePort[1];
 
                 // Assumes IpConnectionState uses the same numbers as the native TCP state values.
                 var state = (IpConnectionState) data.dwState;
-                yield return new TcpConnection(newIp, portueInt, remoteIp, remoteportueInt, (int) data.dwOwningPid, state);
+                yield return new TcpConnection(localIp, localPortNumber, remoteIp, remotePortNumber, (int) data.dwOwningPid, state);
             }
         }
     }

@@ -11,7 +11,7 @@ public class IpConnectionSummary : INotifyPropertyChanged
 
 	private int _totalConnections;
 
-	private ObservableCollection<ProcessInformation> _latestProcessInformations = new();
+	private ObservableCollection<ProcessInformation> _latestProcessInformation = new();
 
 	#endregion
 
@@ -26,10 +26,10 @@ public class IpConnectionSummary : INotifyPropertyChanged
 
 	public ObservableCollection<ProcessInformation> LatestProcessInformation
 	{
-		get => _latestProcessInformations;
+		get => _latestProcessInformation;
 		// Replacing the collection notifies through PropertyChanged, while adding or removing
 		// items is reported by the collection itself.
-		internal set => this.SetProperty(ref _latestProcessInformations, value, PropertyChanged);
+		internal set => this.SetProperty(ref _latestProcessInformation, value, PropertyChanged);
 	}
 
 	#endregion
