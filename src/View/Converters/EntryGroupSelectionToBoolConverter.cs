@@ -44,17 +44,17 @@ namespace EasyFirewall.View.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            var valuesEnum = parameter as IEnumerable<object>;
-            if (valuesEnum != null)
+            var parameterItems = parameter as IEnumerable<object>;
+            if (parameterItems != null)
             {
                 // The value must be a non-null bool. A null (indeterminate) state throws on this
                 // cast.
-                bool result = (bool)value;
+                bool isChecked = (bool)value;
                 // Items that are not ISelectable are skipped. The parameter itself is returned as
                 // the source value.
-                foreach (ISelectable item in valuesEnum.OfType<ISelectable>())
+                foreach (ISelectable item in parameterItems.OfType<ISelectable>())
                 {
-                    item.IsSelected = result;
+                    item.IsSelected = isChecked;
                 }
             }
             return parameter;

@@ -32,11 +32,11 @@ namespace EasyFirewall.View.Converters
             if (group.Contains(","))
             {
                 //[s];[s];[s] implementation
-                var params1 = group
+                var attributes = group
                     .Split(new [] { ','});
                 // Plain [s] markers are numbered by position only when no [s1] appears and their
                 // count equals the number of parameters. Otherwise the numbered form is parsed.
-                if (!result.Contains("[s1]") && params1.Length == Regex.Matches(result, @"\[s]").Count)
+                if (!result.Contains("[s1]") && attributes.Length == Regex.Matches(result, @"\[s]").Count)
                 {
                     //If there are as many [s] in the format text of the package text itself.
                     int idx = 0;
@@ -60,9 +60,9 @@ namespace EasyFirewall.View.Converters
                 }
 
                 //We encode the input string with the passed indexes.
-                for (int i = 0; i < params1.Length; i++)
+                for (int i = 0; i < attributes.Length; i++)
                 {
-                    var attribute = params1[i];
+                    var attribute = attributes[i];
                     // Indexes are zero-based, so [s1] takes the second parameter entry and a plain
                     // [s]...[/s] takes the first.
                     result = result.Replace(@"[s=" + i + @"]", @"[s=" + attribute + @"]");

@@ -61,8 +61,7 @@ namespace EasyFirewall.View.Converters
 			double ret;
 			if (value is double)
 			{
-				ret = (double)value;
-				return ret;
+				return (double)value;
 			}
 
 			var valueAsString = value as string;
@@ -80,8 +79,7 @@ namespace EasyFirewall.View.Converters
 			int ret;
 			if (value is int)
 			{
-				ret = (int)value;
-				return ret;
+				return (int)value;
 			}
 
 			var valueAsString = value as string;

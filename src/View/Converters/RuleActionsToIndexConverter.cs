@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Data;
 using EasyFirewall.ViewModel.ViewModels;
 using WindowsFirewallHelper;
-using IFirewallRuleEx = WindowsFirewallHelper.IFirewallRule;
 
 namespace EasyFirewall.View.Converters
 {
@@ -25,7 +24,7 @@ namespace EasyFirewall.View.Converters
             {
                 // Items are either rules or AnalysisResultEntryViewModel. If no item is a rule,
                 // every item must be a view model or Cast throws.
-                IEnumerable<IFirewallRuleEx> rules = values.OfType<IFirewallRuleEx>();
+                IEnumerable<IFirewallRule> rules = values.OfType<IFirewallRule>();
                 if (!rules.Any())
                 {
                     rules = values.Cast<AnalysisResultEntryViewModel>().Select(e => e.Rule);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Data;
 using EasyFirewall.ViewModel.ViewModels;
 using WindowsFirewallHelper;
-using IFirewallRuleEx = WindowsFirewallHelper.IFirewallRule;
 
 namespace EasyFirewall.View.Converters
 {
@@ -25,17 +24,17 @@ namespace EasyFirewall.View.Converters
             {
                 // Items are either rules or AnalysisResultEntryViewModel. If no item is a rule,
                 // every item must be a view model or Cast throws.
-                IEnumerable<IFirewallRuleEx> rules = values.OfType<IFirewallRuleEx>();
+                IEnumerable<IFirewallRule> rules = values.OfType<IFirewallRule>();
                 if (!rules.Any())
                 {
                     rules = values.Cast<AnalysisResultEntryViewModel>().Select(e => e.Rule);
                 }
 
-                int blockRulesCount = rules.Count(r => r.Direction == FirewallDirection.Outbound);
-                if (blockRulesCount > 0)
+                int outboundRulesCount = rules.Count(r => r.Direction == FirewallDirection.Outbound);
+                if (outboundRulesCount > 0)
                 {
                     // For example, 4 selected with 1 Outbound gives 2.
-                    if (blockRulesCount == values.Count)
+                    if (outboundRulesCount == values.Count)
                     {
                         return 0;
                     }

@@ -14,14 +14,14 @@ namespace EasyFirewall.View.Converters
             {
                 return null;
             }
-            var group = parameter?.ToString();
+            var separator = parameter?.ToString();
             // Only a null parameter falls back to ", ". An empty string parameter joins the
             // elements with nothing between them.
-            if (group == null)
+            if (separator == null)
             {
-                group = _defaultSeparator;
+                separator = _defaultSeparator;
             }
-            return string.Join(group, (string[])value);
+            return string.Join(separator, (string[])value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

@@ -16,7 +16,7 @@ public static class PlaceholderService
             "PlaceholderContent",
             typeof(object),
             typeof(PlaceholderService),
-            new FrameworkPropertyMetadata(null, PlaceholderTextChanged));
+            new FrameworkPropertyMetadata(null, OnPlaceholderContentChanged));
 
     public static object GetPlaceholderContent(DependencyObject obj)
     {
@@ -28,7 +28,7 @@ public static class PlaceholderService
         obj.SetValue(PlaceholderContentProperty, value);
     }
 
-    private static void PlaceholderTextChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    private static void OnPlaceholderContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
         if (d is TextBox textBox)
         {
