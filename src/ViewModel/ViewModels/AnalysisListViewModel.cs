@@ -59,8 +59,8 @@ namespace EasyFirewall.ViewModel.ViewModels
                 // Records whether no filter was set before, so the first assignment from
                 // InitFilters neither acknowledges problems nor records telemetry; only later
                 // changes made by the user do.
-                var oldFilter = _activeFilter == null;
-                if (SetPropertyAndRefreshEntries(ref _activeFilter, value) && !oldFilter)
+                var hadNoFilter = _activeFilter == null;
+                if (SetPropertyAndRefreshEntries(ref _activeFilter, value) && !hadNoFilter)
                 {
                     AcknowledgeCurrentlyFilteredProblems();
                     TelemetryHelper.RecordEvent("ruleAnalysis",
@@ -240,20 +240,20 @@ namespace EasyFirewall.ViewModel.ViewModels
         #endregion Grouping and Filtering
 
         #region Commands
-        private void SetEntryIsSelected(object resultEntryOrGroup)
+        private void SetEntryIsSelected(object groupAndState)
         {
             // Expects an object array of the entries of a group at index 0 and the new selection
             // state at index 1; any other parameter changes nothing but still raises the change
             // notification.
-            if (resultEntryOrGroup is object[] parameters && parameters.First() is IList<object> resultEntries 
+            if (groupAndState is object[] parameters && parameters.First() is IList<object> resultEntries 
                 && parameters[1] is bool isSelected)
             {
                 var entryList = resultEntries.Cast<AnalysisResultEntryViewModel>();
                 // All entries of a group are assumed to share one analyzer, so the first one
                 // decides how the group is handled.
-                var analyzedProblem = entryList.First().Analyzer;
+                var analyzer = entryList.First().Analyzer;
                 // Skip first entry in case we select since a rule may not be applicable for auto-selection (e.g. duplicate rules)
-                if (isSelected && analyzedProblem.ProblemType == AnalysisProblemType.DuplicateRules)
+                if (isSelected && analyzer.ProblemType == AnalysisProblemType.DuplicateRules)
                 {
                     // When selecting a whole group of duplicates, the first one stays unselected
                     // so that one copy of the rule survives a delete or correction.
@@ -283,8 +283,8 @@ namespace EasyFirewall.ViewModel.ViewModels
                 
                 // A cancelled result stops all remaining groups; the rules are still refetched
                 // below.
-                var analyzerResunt = await resolutionAction(rules, _cancellationTokenSource.Token);
-                if (analyzerResunt.State == RuleListAnalyzerState.Cancelled)
+                var analyzerResult = await resolutionAction(rules, _cancellationTokenSource.Token);
+                if (analyzerResult.State == RuleListAnalyzerState.Cancelled)
                 {
                     break;
                 }

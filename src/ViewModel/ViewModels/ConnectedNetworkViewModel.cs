@@ -67,14 +67,14 @@ namespace EasyFirewall.ViewModel.ViewModels
 
         internal void SetProfile(FirewallProfiles profile)
         {
-            bool changedValue = _profile != profile;
+            bool profileChanged = _profile != profile;
             _profile = profile;
             _log?.Debug($"Received profile notification for network {DisplayName}: {profile} {(_isNewlyDetected ? " (Newly detected)" : string.Empty)}");
 
             // A changed profile is held back while an earlier change is still settling or the
             // network is newly detected; otherwise it is shown at once. The first call sees
             // MinValue as settled, so only new networks wait then.
-            if(changedValue && (!IsProfileSettled || _isNewlyDetected))
+            if(profileChanged && (!IsProfileSettled || _isNewlyDetected))
             {
                 // Each change restarts the window, and every pending wait holds until 6000 ms
                 // after the latest change. A change at 0 s and another at 4 s settle on the 3 s

@@ -80,7 +80,7 @@ public class DashboardViewModel : BaseViewModel
         _messageHub.Subscribe<LatestFirewallRulesChanged>(OnLatestRulesChanged);
         _messageHub.Subscribe<AnalysisResultsChanged>(OnAnalysisResultsChanged);
         _messageHub.Subscribe<AnalysisResultsAcknowledged>(OnAnalysisResultsAcknowledged);
-        _messageHub.Subscribe<MainWindowSizeChanged>(OnMainWindowStateChanged);
+        _messageHub.Subscribe<MainWindowSizeChanged>(OnMainWindowSizeChanged);
         _messageHub.Subscribe<AppSettingsChanged>(OnAppSettingsChanged);
 
         // Every enum member is offered, including Unlimited; each value's integer is used as
@@ -209,7 +209,7 @@ public class DashboardViewModel : BaseViewModel
         foreach (var group in groups)
         {
             var problemType = group.Key;
-            var summary = _analysisResultSummaryFactory(group.AsEnumerable());
+            var summary = _analysisResultSummaryFactory(group);
 
             // A summary is shown when its problem type was never acknowledged or its hash differs
             // from the acknowledged one, so dismissed results reappear only after they change.
@@ -256,7 +256,7 @@ public class DashboardViewModel : BaseViewModel
     /// <summary>
     /// Size of main window (and therefor available screen space) has changed, maybe dashboard should rearrange itself.
     /// </summary>
-    private void OnMainWindowStateChanged(MainWindowSizeChanged changed)
+    private void OnMainWindowSizeChanged(MainWindowSizeChanged changed)
     {
         ShowAnalyseWidget = changed.Height > _heightThresholdForAnalysisWidget;
     }

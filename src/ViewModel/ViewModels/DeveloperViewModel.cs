@@ -120,18 +120,18 @@ namespace EasyFirewall.ViewModel.ViewModels
                     }
                     else if(analyzer is InvalidPathAnalyzer)
                     {
-                        string invalidAppAppliedRulesList = string.Join("\n", result.AffectedRules.Select(r => $"{r.FriendlyName} [{r.ApplicationName}]"));
+                        string invalidPathRulesList = string.Join("\n", result.AffectedRules.Select(r => $"{r.FriendlyName} [{r.ApplicationName}]"));
 
 						await _userPromptService.ShowAlert("Invalid Paths",
-							$"The following rules were found to refer to non-existing applications:\n{invalidAppAppliedRulesList}",
+							$"The following rules were found to refer to non-existing applications:\n{invalidPathRulesList}",
 							UserPromptType.Neutral);
 					}
                     else if(analyzer is ContradictoryActionAnalyzer)
                     {
-						string invalidRulesList = string.Join("\n", result.AffectedRules.Select(r => $"{r.FriendlyName} [{r.Action}]"));
+						string contradictoryRulesList = string.Join("\n", result.AffectedRules.Select(r => $"{r.FriendlyName} [{r.Action}]"));
 
 						await _userPromptService.ShowAlert("Contradictory Actions",
-							$"The following rules were found to contain contradictory actions:\n{invalidRulesList}",
+							$"The following rules were found to contain contradictory actions:\n{contradictoryRulesList}",
 							UserPromptType.Neutral);
 					}
 				}

@@ -16,7 +16,7 @@ namespace EasyFirewall.ViewModel.ViewModels
     public class FirewallAppRuleGroupViewModel : INotifyPropertyChanged
     {
         private DateTime _lastDetected;
-        private FirewallDirection _directions;
+        private FirewallDirection _direction;
 
         public string ApplicationPath { get; }
         public string   ApplicationName { get; }
@@ -24,8 +24,8 @@ namespace EasyFirewall.ViewModel.ViewModels
 
         public FirewallDirection Direction
         {
-            get => _directions;
-            private set => this.SetProperty(ref _directions, value, PropertyChanged);
+            get => _direction;
+            private set => this.SetProperty(ref _direction, value, PropertyChanged);
         }
         
         public DateTime LastDetected
@@ -45,13 +45,13 @@ namespace EasyFirewall.ViewModel.ViewModels
         public event PropertyChangedEventHandler PropertyChanged;
 
         public FirewallAppRuleGroupViewModel(IGrouping<string, FirewallRuleViewModel> ruleGroup,
-            Commands.AcknowledgeAppRuleGroupCommand acknowledgeRuleCommand,
+            Commands.AcknowledgeAppRuleGroupCommand acknowledgeAppRuleGroupCommand,
             Commands.DeclineAppRuleGroupCommand     declineAppRuleGroupCommand, 
             Commands.NavigateToAppRulesCommand      navigateToAppRulesCommand)
         {
             ApplicationName = ruleGroup.Key;
 
-            AcknowledgeAppRuleGroupCommand = acknowledgeRuleCommand;
+            AcknowledgeAppRuleGroupCommand = acknowledgeAppRuleGroupCommand;
             DeclineAppRuleGroupCommand     = declineAppRuleGroupCommand;
             NavigateToAppRulesCommand      = navigateToAppRulesCommand;
 

@@ -139,10 +139,10 @@ namespace EasyFirewall.ViewModel.ViewModels
             {
                 // Depends on FirewallActivated, which is why the setter also raises a change for
                 // this property.
-                var captionValue = FirewallActivated
+                var captionResKey = FirewallActivated
                     ? "EasyFirewall.FirewallStatus.Active.Title"
                     : "EasyFirewall.FirewallStatus.Inactive.Title";
-                return _language.GetTranslation(captionValue);
+                return _language.GetTranslation(captionResKey);
             }
         }
 

@@ -95,7 +95,7 @@ namespace EasyFirewall.ViewModel.ViewModels
         /// Visibilities are only ever switched on here, so this is meant to be called once per
         /// instance.
         /// </summary>
-        internal void InitFromMessage(ShowNotificationMessage notificationMessage, ILanguage _language)
+        internal void InitFromMessage(ShowNotificationMessage notificationMessage, ILanguage language)
 		{
             if(notificationMessage.ShowRuleReactionButtons)
 			{
@@ -107,7 +107,7 @@ namespace EasyFirewall.ViewModel.ViewModels
                 DoNotShowAgainCheckBoxVisibility = Visibility.Visible;
             }
 
-            string text = _language.GetTranslation(notificationMessage.NotificationTextResKey);
+            string text = language.GetTranslation(notificationMessage.NotificationTextResKey);
             // The translated text must contain placeholders that match FormatArgs, e.g. "{0}" with
             // "First!"; a placeholder without an argument throws.
             NotificationText = string.Format(text, notificationMessage.FormatArgs);

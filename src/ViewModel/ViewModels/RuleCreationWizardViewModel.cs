@@ -479,8 +479,7 @@ namespace EasyFirewall.ViewModel.ViewModels
             if (string.IsNullOrWhiteSpace(NewRule.Name) ||
                 string.Equals(oldAppName, NewRule.Name))
             {
-                string newRuleName = newAppName;
-                NewRule.Name = newRuleName;
+                NewRule.Name = newAppName;
             }
         }
 
@@ -585,9 +584,9 @@ namespace EasyFirewall.ViewModel.ViewModels
                 // replacement.
                 if (FirewallManager.Instance.Rules.Any(x => x.Name.Equals(NewRule.Name)))
                 {
-                    var validInput = await _userPromptService.AskUserToConfirmFromResource(
+                    var userHasConfirmed = await _userPromptService.AskUserToConfirmFromResource(
                         ".RuleNameExists", true, UserPromptType.Confirmation, NewRule.Name);
-                    if (validInput == true)
+                    if (userHasConfirmed == true)
                     {
                         NewRule.AddAsNew(specifiesPorts);
                     }
